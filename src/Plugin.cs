@@ -8,7 +8,7 @@ using UnityEngine;
 namespace ObdeVex
 {
     /// <summary>
-    /// The GUID also names the Harmony instance, so UnpatchSelf removes only this plugin's patches.
+    /// The GUID also names the Harmony instance, so UnpatchAll(PluginGuid) removes only this plugin's patches.
     /// </summary>
     [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
     [BepInDependency("com.jotunn.jotunn")]
@@ -106,7 +106,7 @@ namespace ObdeVex
         private void OnDestroy()
         {
             // _harmony can be null if Awake failed before creating it.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(PluginGuid);
         }
     }
 }
