@@ -1,3 +1,4 @@
+using System.Linq;
 using Jotunn.Managers;
 using ObdeVex;
 using UnityEngine;
@@ -29,16 +30,19 @@ public class TroughTests
     }
 
     /// <summary>The boar stands 1.5 m from the bowl, a barrier of the given height between them: a
-    /// low fence takes its path and leaves its view, a wall takes both.</summary>
+    /// low fence takes its path and leaves its view, a wall takes both. A unit already lying in the
+    /// bowl is offered before the trough's own.</summary>
     [Theory]
-    [InlineData(0f, 0.5f, "Raspberry", false)]
-    [InlineData(3f, 0.5f, "Raspberry", true)]
-    [InlineData(3f, 2f, "Raspberry", false)]
-    [InlineData(3f, 0f, "RawMeat", false)]
-    public void Confined_reach_feeds_an_animal_without_a_path_only_within_reach_and_sight(float reach, float barrier, string food, bool fed)
+    [InlineData(0f, 0.5f, "Raspberry", false, false)]
+    [InlineData(3f, 0.5f, "Raspberry", false, true)]
+    [InlineData(3f, 0.5f, "Raspberry", true, true)]
+    [InlineData(3f, 2f, "Raspberry", false, false)]
+    [InlineData(3f, 0f, "RawMeat", false, false)]
+    public void Confined_reach_feeds_an_animal_without_a_path_only_within_reach_and_sight(float reach, float barrier, string food, bool inBowl, bool fed)
     {
         using var game = new Loaded($"[Reach]\nConfinedReach = {reach}\n");
-        Trough(2f, food, 5);
+        Inventory trough = Trough(2f, food, 5);
+        if (inBowl) Vanilla.Spawn(food, 2f, 0f);
         var fence = new GameObject("fence") { layer = LayerMask.NameToLayer("piece") };
         fence.transform.position = new Vector3(0.75f, 0f, 0f);
         fence.AddComponent<BoxCollider>().size = new Vector3(0.1f, barrier * 2f, 2f);
@@ -47,5 +51,6 @@ public class TroughTests
         PlayerLoop.Run(10f);
 
         Assert.Equal(fed, !boar.IsHungry());
+        Assert.Equal(fed && !inBowl ? 4 : 5, trough.GetAllItems().Sum(i => i.m_stack));
     }
 }
