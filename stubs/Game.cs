@@ -168,10 +168,10 @@ public class MonsterAI : BaseAI
 /// time left counts down, and at 0 it is tame.</summary>
 public class Tameable : MonoBehaviour
 {
-    public float m_tamingTime = 1800f;
-    public float m_fedDuration = 600f;
+    public float m_tamingTime;
+    public float m_fedDuration;
     public ItemDrop m_saddleItem;
-    public MonoBehaviour m_saddle;
+    public Sadle m_saddle;
 
     private ZDO Zdo => GetComponent<ZNetView>().GetZDO();
 
@@ -197,6 +197,8 @@ public class Tameable : MonoBehaviour
         if (left <= 0f) Zdo.Set(ZDOVars.s_tamed, true);
     }
 }
+
+public class Sadle : MonoBehaviour { }
 
 /// <summary>The game's breeding itself is not rebuilt: only the settings that the plugin scales.</summary>
 public class Procreation : MonoBehaviour

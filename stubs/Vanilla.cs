@@ -19,21 +19,25 @@ public static class Vanilla
         items.Last().AddComponent<Fish>();
         items.Add(Item("LeatherScraps", ItemType.Material, 0f));
         items.Add(Item("TrophyBoar", ItemType.Trophy, 0f));
+        items.Add(Item("SaddleLox", ItemType.Material, 0f));
         Awaken<ObjectDB>(db => db.m_items = items);
 
         GameObject Named(string name) => items.First(i => i.name == name);
-        var boar = Tameable(Creature("Boar"), 5, Named("Raspberry"), Named("Blueberries"), Named("Mushroom"));
+        var boar = Tameable(Creature("Boar"), 5, 1800f, Named("Raspberry"), Named("Blueberries"), Named("Mushroom"));
         boar.AddComponent<CharacterDrop>().m_drops = new List<CharacterDrop.Drop>
         {
             new CharacterDrop.Drop { m_prefab = Named("RawMeat"), m_amountMax = 2 },
             new CharacterDrop.Drop { m_prefab = Named("LeatherScraps") },
             new CharacterDrop.Drop { m_prefab = Named("TrophyBoar") },
         };
+        var lox = Tameable(Creature("Lox"), 4, 3000f, Named("Cloudberry"));
+        lox.GetComponent<Tameable>().m_saddleItem = Named("SaddleLox").GetComponent<ItemDrop>();
+        lox.GetComponent<Tameable>().m_saddle = lox.AddComponent<Sadle>();
         var prefabs = new List<GameObject>
         {
             boar,
-            Tameable(Creature("Wolf"), 4, Named("RawMeat"), Named("DeerMeat")),
-            Tameable(Creature("Lox"), 4, Named("Cloudberry")),
+            Tameable(Creature("Wolf"), 4, 2000f, Named("RawMeat"), Named("DeerMeat")),
+            lox,
             Creature("Bjorn"), Creature("Neck"), Creature("Hatchling"), Creature("Deathsquito"),
             Creature("Deer", humanoid: false),
         };
@@ -89,10 +93,12 @@ public static class Vanilla
         return go;
     }
 
-    private static GameObject Tameable(GameObject creature, int maxCreatures, params GameObject[] foods)
+    private static GameObject Tameable(GameObject creature, int maxCreatures, float tamingTime, params GameObject[] foods)
     {
         creature.GetComponent<MonsterAI>().m_consumeItems = foods.Select(f => f.GetComponent<ItemDrop>()).ToList();
-        creature.AddComponent<Tameable>();
+        Tameable tameable = creature.AddComponent<Tameable>();
+        tameable.m_tamingTime = tamingTime;
+        tameable.m_fedDuration = 600f;
         creature.AddComponent<Procreation>().m_maxCreatures = maxCreatures;
         return creature;
     }
