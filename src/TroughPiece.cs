@@ -58,9 +58,9 @@ namespace ObdeVex
         {
             if (ai.HavePath(Bowl)) return true;
             float reach = Plugin.ConfinedReach.Value;
+            if (reach <= 0f || Vector3.Distance(ai.transform.position, Bowl) > reach) return false;
             Vector3 eyes = ai.GetComponent<Character>().GetEyePoint();
-            return reach > 0f && Vector3.Distance(ai.transform.position, Bowl) <= reach
-                && (!Physics.Linecast(eyes, Bowl, out RaycastHit hit, SolidMask) || hit.collider.gameObject == gameObject);
+            return !Physics.Linecast(eyes, Bowl, out RaycastHit hit, SolidMask) || hit.collider.gameObject == gameObject;
         }
 
         /// <summary>
