@@ -24,6 +24,8 @@ GameObject trough = Object.Instantiate(PieceManager.Instance.GetPiece("piece_fee
 Inventory food = trough.GetComponent<Container>().GetInventory();
 food.AddItem(ObjectDB.instance.GetItemPrefab("Raspberry"), 5);
 food.AddItem(ObjectDB.instance.GetItemPrefab("Honey"), 5);
+string Contents() => string.Join(", ", food.GetAllItems().Select(i => $"{i.m_stack} {i.m_shared.m_name}"));
+Console.WriteLine("trough filled with: " + Contents());
 
 const float Minutes = 15f;
 PlayerLoop.Run(Minutes * 60f);
@@ -37,7 +39,7 @@ foreach (GameObject animal in animals)
         + (tameable == null ? "wild, not tameable" : tameable.GetHoverText().Replace("\n", ", "))
         + (breeding == null ? "" : $", breeding cap {breeding.m_maxCreatures}"));
 }
-Console.WriteLine("  trough holds: " + string.Join(", ", food.GetAllItems().Select(i => $"{i.m_stack} {i.m_shared.m_name}")));
+Console.WriteLine("  trough holds: " + Contents());
 Console.WriteLine("  on the ground: " + string.Join(", ", Object.FindObjectsOfType<ItemDrop>()
     .GroupBy(i => i.m_itemData.m_shared.m_name).Select(g => $"{g.Count()} {g.Key}")));
 
