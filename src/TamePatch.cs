@@ -184,7 +184,7 @@ namespace ObdeVex
                 if (species.Rearing == Rearing.Egg && offspring.GetComponent<EggGrow>() == null)
                 {
                     hatching = scene.GetPrefab(HatchDonor)?.GetComponent<EggGrow>();
-                    if (hatching == null) return "no breeding (AsksvinEgg has no EggGrow to hatch like)";
+                    if (hatching == null) return $"no breeding ({HatchDonor} has no EggGrow to hatch like)";
                 }
             }
 
