@@ -171,8 +171,8 @@ namespace ObdeVex
 
         private static string SetBreeding(ZNetScene scene, GameObject donor, GameObject target, Species species, StringBuilder report)
         {
-            var produces = donor.GetComponent<Procreation>();
-            if (produces == null) return "no breeding (donor has none)";
+            var sourceProcreation = donor.GetComponent<Procreation>();
+            if (sourceProcreation == null) return "no breeding (donor has none)";
 
             GameObject offspring = target;
             EggGrow hatching = null;
@@ -189,22 +189,22 @@ namespace ObdeVex
             }
 
             // Breeding copied from the donor, with the species' own offspring.
-            var pair = target.AddComponent<Procreation>();
-            CopyFields(produces, pair);
+            var procreation = target.AddComponent<Procreation>();
+            CopyFields(sourceProcreation, procreation);
             // CopyFields shares references, so these would otherwise still point at the donor's
             // prefabs.
-            pair.m_seperatePartner = null;
-            pair.m_noPartnerOffspring = null;
-            pair.m_offspring = offspring;
+            procreation.m_seperatePartner = null;
+            procreation.m_noPartnerOffspring = null;
+            procreation.m_offspring = offspring;
 
             switch (species.Rearing)
             {
                 case Rearing.Itself:
                     // Offspring and breeder are the same prefab, so parents and young
                     // share the cap; it is doubled to make room for both.
-                    pair.m_maxCreatures *= 2;
-                    return $"breeds into more {species.Prefab} (cap {pair.m_maxCreatures}, "
-                        + $"{pair.m_maxCreatures / 2} in practice)";
+                    procreation.m_maxCreatures *= 2;
+                    return $"breeds into more {species.Prefab} (cap {procreation.m_maxCreatures}, "
+                        + $"{procreation.m_maxCreatures / 2} in practice)";
                 case Rearing.Egg:
                     if (hatching != null)
                     {
