@@ -57,8 +57,7 @@ namespace ObdeVex
             }
 
             long ticks = zdo.GetLong(LastProduced, 0L);
-            System.DateTime last = new System.DateTime(ticks);
-            double elapsed = (ZNet.instance.GetTime() - last).TotalSeconds;
+            double elapsed = (ZNet.instance.GetTime() - new System.DateTime(ticks)).TotalSeconds;
             // 0 means the animal has never produced. The first fed tick only starts the clock, so
             // a new animal waits a full interval.
             if (ticks == 0L) { zdo.Set(LastProduced, ZNet.instance.GetTime().Ticks); return; }
